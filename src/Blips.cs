@@ -356,8 +356,9 @@ namespace LanlaNia.Radar
                     if (k == Hunting || k == EliteHunting || k == Boss) Animate(i, k, now);
 
                     Vector2 to = new Vector2(u, v);
-                    // Moves under 0.05 units (0.0025 squared) are not applied.
-                    if ((to - _at[i]).sqrMagnitude > 0.0025f)
+                    // Moves under 0.05 units (0.0025 squared) are not applied; a node never
+                    // placed (NaN) always is.
+                    if (float.IsNaN(_at[i].x) || (to - _at[i]).sqrMagnitude > 0.0025f)
                     {
                         _at[i] = to;
                         _rt[i].anchoredPosition = to;
