@@ -668,6 +668,9 @@ namespace LanlaNia.Radar
             Player me = Player.m_localPlayer;
             float d = me != null ? Utils.DistanceXZ(me.transform.position, t.position) : 0f;
             byte  k = _hoverKind;
+            // The target is folded into every stamp, so a view tells a new target apart from the
+            // last one even when all else matches.
+            int who = t.GetHashCode();
 
             if (_hoverC != null)
             {
@@ -677,7 +680,7 @@ namespace LanlaNia.Radar
                 int lv     = c.GetLevel();
                 // Distance counts in whole 2 m steps, e.g. 7.9 m gives 3 and 8.0 m gives 4. The
                 // language stamp forces a rebuild when the language changes.
-                int stamp  = ((k * 31 + health) * 31 + max) * 31 + lv * 7 + (int)(d * 0.5f) * 131 + Loc.Stamp.GetHashCode();
+                int stamp  = ((k * 31 + health) * 31 + max) * 31 + lv * 7 + (int)(d * 0.5f) * 131 + Loc.Stamp.GetHashCode() + who;
                 if (_tip.Version == stamp) return _tip;
 
                 Tip tip = _tip.Reset(Localization.instance.Localize(c.m_name), stamp);
@@ -693,7 +696,7 @@ namespace LanlaNia.Radar
             if (_hoverTr != null)
             {
                 // Bases 17 and 29 keep trader and fish stamps apart from each other.
-                int stamp = 17 + (int)(d * 0.5f) * 131 + Loc.Stamp.GetHashCode();
+                int stamp = 17 + (int)(d * 0.5f) * 131 + Loc.Stamp.GetHashCode() + who;
                 if (_tip.Version == stamp) return _tip;
                 Tip tip = _tip.Reset(TraderName(_hoverTr), stamp);
                 tip.TitleColor = Colors[Merchant];
@@ -706,7 +709,7 @@ namespace LanlaNia.Radar
                 ItemDrop drop = _hoverF.GetComponent<ItemDrop>();
                 // Quality defaults to 1, so a fish without an ItemDrop shows no stars.
                 int q = drop != null ? drop.m_itemData.m_quality : 1;
-                int stamp = 29 + q * 7 + (int)(d * 0.5f) * 131 + Loc.Stamp.GetHashCode();
+                int stamp = 29 + q * 7 + (int)(d * 0.5f) * 131 + Loc.Stamp.GetHashCode() + who;
                 if (_tip.Version == stamp) return _tip;
                 Tip tip = _tip.Reset(Localization.instance.Localize(_hoverF.m_name), stamp);
                 tip.TitleColor = Colors[Swimmer];

@@ -1,6 +1,7 @@
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
+using LanlaNia.Components;
 using UnityEngine;
 
 namespace LanlaNia.Radar
@@ -27,6 +28,10 @@ namespace LanlaNia.Radar
         private static Harmony _harmony;
 
         private Blips _blips;
+        private readonly TipView _view = new TipView();
+
+        /// <summary>The tooltip of the blip under the cursor on the fullscreen map.</summary>
+        public TipView View { get { return _view; } }
 
         private void Awake()
         {
@@ -68,11 +73,18 @@ namespace LanlaNia.Radar
         private void Update()
         {
             _blips.Tick();
+
+            System.Func<Tip> tipOf;
+            RectTransform anchor = _blips.MapHover(Input.mousePosition, out tipOf);
+            Tip tip = anchor != null ? tipOf() : null;
+            if (tip != null) _view.Show(anchor, tip);
+            else _view.Hide();
         }
 
         private void OnDestroy()
         {
             _blips.Clear();
+            _view.Hide();
         }
     }
 }

@@ -164,6 +164,7 @@ namespace UnityEngine
         }
 
         public int childCount { get { return Children.Count; } }
+        public Transform GetChild(int i) { return Children[i]; }
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {

@@ -29,6 +29,7 @@ namespace Radar.Tests
             Policy.Radar = Policy.RadarMode.Full;
             Policy.MaxRadarRange = 300f;
             Policy.RadarMonsters = true;
+            Input.mousePosition = new Vector3(0f, 0f, 0f);
 
             RectTransform screen = (RectTransform)new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
             screen.pivot = Vector2.zero;
@@ -63,6 +64,9 @@ namespace Radar.Tests
 
         public Blips Blips { get { return Blips.Current; } }
 
+        /// <summary>The text of the tooltip on show.</summary>
+        public Text Shown { get { return _host.GetComponent<RadarPlugin>().View.Text; } }
+
         /// <summary>Loads the plug-in as BepInEx does, in place of any earlier one.</summary>
         public void Start()
         {
@@ -76,6 +80,17 @@ namespace Radar.Tests
         {
             Time.time += dt;
             _host.SendMessage("Update");
+        }
+
+        /// <summary>Opens the fullscreen map, then points the mouse dx units right of a blip's centre for a frame.</summary>
+        public void Point(Component c, float dx = 0f)
+        {
+            Map.m_largeRoot.SetActive(true);
+            Frame();
+            Vector2 at; RectTransform node;
+            Xunit.Assert.True(Dot(Blips.Large, c, out at, out node));
+            Input.mousePosition = new Vector3(at.x + dx, at.y, 0f);
+            Frame();
         }
 
         public T Spawn<T>(string name, float x, float z) where T : Component
