@@ -55,7 +55,7 @@ namespace Radar.Tests
         {
             // A second start of the plug-in must not patch Trader.Start twice.
             _w.Start();
-            Trader tr = _w.Spawn<Trader>("Haldor", 5f, 5f);
+            Trader tr = _w.Spawn<Trader>("Alda", 5f, 5f);
             Assert.Single(Blips.Traders);
             _w.Frame();
             Vector2 at; RectTransform node;
@@ -123,7 +123,7 @@ namespace Radar.Tests
             Character pet = _w.Creature<MonsterAI>(2f, 0f);
             pet.m_tamed = true;
             Character neutral = _w.Creature<MonsterAI>(3f, 0f, Character.Faction.Peaceful);
-            Trader trader = _w.Spawn<Trader>("Haldor", 4f, 0f);
+            Trader trader = _w.Spawn<Trader>("Alda", 4f, 0f);
             Fish fish = _w.Spawn<Fish>("Perch", 5f, 0f);
             Character hostile = _w.Creature<MonsterAI>(6f, 0f);
             Character boss = _w.Creature<MonsterAI>(7f, 0f);

@@ -12,13 +12,13 @@ namespace Radar.Tests
         [Fact]
         public void Creature_ShowsNameKindStarsDistanceHealthStateAndTrophy()
         {
-            Localization.instance.AddWord("enemy_troll", "Troll");
+            Localization.instance.AddWord("enemy_ogre", "Ogre");
             Character c = _w.Creature<MonsterAI>(10f, 20f, hunting: true);
-            c.gameObject.name = "Troll(Clone)";
-            c.m_name = "$enemy_troll";
+            c.gameObject.name = "Ogre(Clone)";
+            c.m_name = "$enemy_ogre";
             c.m_level = 3;
             c.m_health = 79.5f;
-            GameObject trophy = new GameObject("TrophyTroll");
+            GameObject trophy = new GameObject("TrophyOgre");
             ItemDrop item = trophy.AddComponent<ItemDrop>();
             item.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Trophy;
             item.m_itemData.m_shared.m_icon = Sprite.Create(null, default(Rect), default(Vector2));
@@ -26,7 +26,7 @@ namespace Radar.Tests
 
             _w.Point(c);
 
-            Assert.Equal("<color=#FF5A3C>Troll</color>\nHunting · 2★ · 22 m\nHealth: 80 / 100\nState: <color=#FF5A3C>Hunting you</color>",
+            Assert.Equal("<color=#FF5A3C>Ogre</color>\nHunting · 2★ · 22 m\nHealth: 80 / 100\nState: <color=#FF5A3C>Hunting you</color>",
                          _w.Shown.text);
             Image icon = _w.Shown.transform.parent.GetChild(0).GetComponent<Image>();
             Assert.Same(item.m_itemData.m_shared.m_icon, icon.sprite);
@@ -49,15 +49,15 @@ namespace Radar.Tests
         [Fact]
         public void TraderName_FallsBackFromHerNameToHoverNameToKeyToPrefabToTrader()
         {
-            Localization.instance.AddWord("npc_haldor", "Haldor");
+            Localization.instance.AddWord("npc_alda", "Alda");
             Localization.instance.AddWord("npc_shopkeeper", "Keeper Bo");
-            Trader own = _w.Spawn<Trader>("Haldor", 5f, 5f);
-            own.m_name = "$npc_haldor";
-            Assert.Equal("Haldor", NameOf(own));
+            Trader own = _w.Spawn<Trader>("Merchant", 5f, 5f);
+            own.m_name = "$npc_alda";
+            Assert.Equal("Alda", NameOf(own));
             Trader hover = _w.Spawn<Trader>("Stall", 5f, 5f);
             hover.m_name = "  ";
-            hover.gameObject.AddComponent<HoverText>().m_text = "Hildir's stall";
-            Assert.Equal("Hildir's stall", NameOf(hover));
+            hover.gameObject.AddComponent<HoverText>().m_text = "Market stall";
+            Assert.Equal("Market stall", NameOf(hover));
             Assert.Equal("Keeper Bo", NameOf(_w.Spawn<Trader>("Shopkeeper(Clone)", 5f, 5f)));
             Assert.Equal("Tiny Shop", NameOf(_w.Spawn<Trader>("TinyShop", 5f, 5f)));
             Assert.Equal("Trader", NameOf(_w.Spawn<Trader>("", 5f, 5f)));

@@ -1,8 +1,7 @@
-using System;
-using BepInEx;
 using LanlaNia.Net;
 using LanlaNia.Radar;
 using UnityEngine;
+using Radar.Example;
 using UnityEngine.UI;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -10,10 +9,8 @@ using UnityEngine.UI;
 namespace Radar.Tests
 {
     /// <summary>
-    /// A stand-in world for one test: a 1920 × 1080 overlay canvas with a 200 × 200 minimap and
-    /// a fullscreen map (closed), a player at the origin, and the plug-in started as the loader
-    /// starts it. The minimap shows 100 m across (2 units a metre) around the origin; the
-    /// fullscreen map 200 m (9.6 × 5.4 units a metre).
+    /// A stand-in world for one test: the example's host, with the plug-in started as the loader
+    /// starts it, and the statics an earlier test left behind reset.
     /// </summary>
     internal sealed class World
     {
@@ -31,35 +28,9 @@ namespace Radar.Tests
             Policy.RadarMonsters = true;
             Input.mousePosition = new Vector3(0f, 0f, 0f);
 
-            RectTransform screen = (RectTransform)new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
-            screen.pivot = Vector2.zero;
-            screen.sizeDelta = new Vector2(1920f, 1080f);
-
-            Map = new GameObject("Minimap").AddComponent<Minimap>();
-            Map.m_pixelSize = 1f;
-            Map.m_textureSize = 1000;
-            Map.m_mapImageSmall = MapImage(screen, new Vector2(1700f, 860f), new Vector2(200f, 200f), 0.45f, 0.1f);
-            Map.m_mapImageLarge = MapImage(screen, Vector2.zero, new Vector2(1920f, 1080f), 0.4f, 0.2f);
-            Map.m_smallRoot = Map.m_mapImageSmall.gameObject;
-            Map.m_largeRoot = Map.m_mapImageLarge.gameObject;
-            Map.m_largeRoot.SetActive(false);
-
-            Me = Spawn<Player>("Player", 0f, 0f);
-            Me.m_faction = Character.Faction.Players;
-            Player.m_localPlayer = Me;
+            Map = Host.Build();
+            Me = Player.m_localPlayer;
             Start();
-        }
-
-        private static RawImage MapImage(RectTransform screen, Vector2 at, Vector2 size, float uvMin, float uvSize)
-        {
-            RectTransform rt = (RectTransform)new GameObject("Map", typeof(RectTransform)).transform;
-            rt.SetParent(screen, false);
-            rt.anchorMin = rt.anchorMax = rt.pivot = Vector2.zero;
-            rt.anchoredPosition = at;
-            rt.sizeDelta = size;
-            RawImage img = rt.gameObject.AddComponent<RawImage>();
-            img.uvRect = new Rect(uvMin, uvMin, uvSize, uvSize);
-            return img;
         }
 
         public Blips Blips { get { return Blips.Current; } }
@@ -78,8 +49,7 @@ namespace Radar.Tests
         /// <summary>One engine frame: the clock moves on, then Update.</summary>
         public void Frame(float dt = 0.5f)
         {
-            Time.time += dt;
-            _host.SendMessage("Update");
+            Host.Frame(_host, dt);
         }
 
         /// <summary>Opens the fullscreen map, then points the mouse dx units right of a blip's centre for a frame.</summary>
@@ -95,16 +65,14 @@ namespace Radar.Tests
 
         public T Spawn<T>(string name, float x, float z) where T : Component
         {
-            GameObject go = new GameObject(name);
-            go.transform.position = new Vector3(x, 0f, z);
-            return go.AddComponent<T>();
+            return Host.Spawn<T>(name, x, z);
         }
 
         /// <summary>A creature with an AI; a MonsterAI is given the player as its target when hunting.</summary>
         public Character Creature<TAI>(float x, float z, Character.Faction faction = Character.Faction.Monsters,
                                        bool humanoid = true, bool hunting = false) where TAI : BaseAI
         {
-            Character c = humanoid ? Spawn<Humanoid>("Greyling", x, z) : Spawn<Character>("Greyling", x, z);
+            Character c = humanoid ? Spawn<Humanoid>("Goblin", x, z) : Spawn<Character>("Goblin", x, z);
             c.m_faction = faction;
             TAI ai = c.gameObject.AddComponent<TAI>();
             if (hunting) ((MonsterAI)(BaseAI)ai).m_targetCreature = Me;
