@@ -7,17 +7,11 @@ using UnityEngine;
 
 namespace BepInEx
 {
+    /// <summary>Names the plug-in to the loader.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID; this.Name = Name; this.Version = Version;
-        }
-
-        public string GUID { get; private set; }
-        public string Name { get; private set; }
-        public string Version { get; private set; }
+        public BepInPlugin(string GUID, string Name, string Version) { }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

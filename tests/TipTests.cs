@@ -85,7 +85,7 @@ namespace Radar.Tests
         }
 
         [Fact]
-        public void View_RefillsOnlyOnANewVersion_AndHidesOffEveryBlip()
+        public void View_RefillsOnlyOnANewVersion_HidesOffEveryBlip_AndMovesToANewRoot()
         {
             Character c = _w.Creature<MonsterAI>(10f, 20f);
             _w.Point(c);
@@ -101,6 +101,13 @@ namespace Radar.Tests
             Input.mousePosition = new Vector3(5f, 5f, 0f);
             _w.Frame();
             Assert.False(_w.Shown.gameObject.activeInHierarchy);
+
+            // The layers rebuilt under new roots take a new panel with them.
+            _w.Point(c);
+            _w.Blips.Clear();
+            _w.Frame();
+            Assert.True(_w.Shown.gameObject.activeInHierarchy);
+            Assert.Same(_w.Blips.Large.Root, _w.Shown.transform.parent.parent);
         }
     }
 }
