@@ -23,8 +23,9 @@ namespace LanlaNia.Components
         public void Show(RectTransform anchor, Tip tip)
         {
             RectTransform parent = anchor.parent as RectTransform;
-            // The panel sits among the anchor's siblings, so a gone or new parent needs a new panel.
-            if (_panel == null || _parent == null || _parent != parent) Build(parent);
+            // The panel sits among the anchor's siblings, so a gone or new parent needs a new panel;
+            // a destroyed parent compares equal to null, and so unequal to the live one.
+            if (_panel == null || _parent != parent) Build(parent);
 
             _panel.anchoredPosition = anchor.anchoredPosition + new Vector2(anchor.sizeDelta.x * 0.5f + Pad, 0f);
             _panel.SetAsLastSibling();

@@ -31,9 +31,9 @@ namespace BepInEx.Configuration
         /// <summary>One entry per section and key: a second bind hands back the first.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
+            string id = section + "." + key;
             object e;
-            if (!_entries.TryGetValue(section + "." + key, out e))
-                _entries[section + "." + key] = e = new ConfigEntry<T>(defaultValue);
+            if (!_entries.TryGetValue(id, out e)) _entries[id] = e = new ConfigEntry<T>(defaultValue);
             return (ConfigEntry<T>)e;
         }
     }
