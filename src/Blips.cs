@@ -374,11 +374,11 @@ namespace LanlaNia.Radar
                         {
                             // +Z is up on a map and CCW on screen, so the heading's own angle
                             // is the rotation.
-                            float to2 = Mathf.Atan2(f.z, f.x) * Mathf.Rad2Deg;
+                            float heading = Mathf.Atan2(f.z, f.x) * Mathf.Rad2Deg;
                             // Only turns by more than 4°, to avoid rewriting the rotation for
                             // jitter.
-                            if (Mathf.Abs(Mathf.DeltaAngle(_rt[i].localEulerAngles.z, to2)) > 4f)
-                                _rt[i].localRotation = Quaternion.Euler(0f, 0f, to2);
+                            if (Mathf.Abs(Mathf.DeltaAngle(_rt[i].localEulerAngles.z, heading)) > 4f)
+                                _rt[i].localRotation = Quaternion.Euler(0f, 0f, heading);
                         }
                     }
                 }
@@ -465,13 +465,13 @@ namespace LanlaNia.Radar
                 Image dc = Ui.Img(Ui.Stretch(n, "body"), Sprites.Disc, Color.white);
 
                 RectTransform ic = Ui.Center(n, "icon", 0f, 0f, 10f, 10f);
-                Image ad = Ui.Img(ic, (Sprite)null, Color.white);
-                ad.preserveAspect = true;
+                Image icon = Ui.Img(ic, (Sprite)null, Color.white);
+                icon.preserveAspect = true;
 
                 // Off until a kind is dressed.
                 rc.gameObject.SetActive(false);
                 ic.gameObject.SetActive(false);
-                _rt[_made] = n; _img[_made] = dc; _ring[_made] = rim; _icon[_made] = ad;
+                _rt[_made] = n; _img[_made] = dc; _ring[_made] = rim; _icon[_made] = icon;
                 _drawn[_made] = Hidden;
                 // NaN marks a node that has never been placed.
                 _at[_made] = new Vector2(float.NaN, float.NaN);
