@@ -465,7 +465,7 @@ namespace LanlaNia.Radar
                 Image dc = Ui.Img(Ui.Stretch(n, "body"), Sprites.Disc, Color.white);
 
                 RectTransform ic = Ui.Center(n, "icon", 0f, 0f, 10f, 10f);
-                Image icon = Ui.Img(ic, (Sprite)null, Color.white);
+                Image icon = Ui.Img(ic, null, Color.white);
                 icon.preserveAspect = true;
 
                 // Off until a kind is dressed.

@@ -51,9 +51,9 @@ namespace LanlaNia.Components
             _panel = Ui.Node(parent, "Tip");
             _panel.anchorMin = _panel.anchorMax = Vector2.zero;
             _panel.pivot = new Vector2(0f, 0.5f);
-            Ui.Img(_panel, (Sprite)null, new Color(0.08f, 0.07f, 0.06f, 0.9f));
+            Ui.Img(_panel, null, new Color(0.08f, 0.07f, 0.06f, 0.9f));
 
-            _icon = Ui.Img(Ui.Center(_panel, "icon", (IconSize - Width) * 0.5f + Pad, 0f, IconSize, IconSize), (Sprite)null, Color.white);
+            _icon = Ui.Img(Ui.Center(_panel, "icon", (IconSize - Width) * 0.5f + Pad, 0f, IconSize, IconSize), null, Color.white);
             _icon.preserveAspect = true;
 
             RectTransform body = Ui.Stretch(_panel, "text");
